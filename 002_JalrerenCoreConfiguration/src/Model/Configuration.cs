@@ -52,11 +52,9 @@ namespace Jalreren.Core.Configuration.Model
 		{
 			var config = Seed.GenerateData();
 			Environment = config.Environment;
-			// Copies the *List properties, which the seed leaves null, so DataAccessTypes,
-			// DataAccessList and ApplicationTypes end up null.
-			DataAccessTypes = config.DataAccessTypeList;
+			DataAccessTypes = config.DataAccessTypes;
 			DataAccessList = config.DataAccessList;
-			ApplicationTypes = config.ApplicationTypeList;
+			ApplicationTypes = config.ApplicationTypes;
 			ApplicationList = config.ApplicationList;
 
 		}

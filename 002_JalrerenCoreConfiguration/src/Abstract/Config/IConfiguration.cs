@@ -1,0 +1,6 @@
+namespace Jalreren.Core.Configuration.Abstract.Config
+{
+	public interface IConfiguration
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Jalreren.Core.Configuration.Abstract.Environment
+{
+	public interface IEnvironment
+	{
+	}
+}

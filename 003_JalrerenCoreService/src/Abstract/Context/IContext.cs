@@ -1,0 +1,14 @@
+namespace Jalreren.Core.Service.Abstract.Context
+{
+    public interface IContext
+    {
+    }
+
+    public interface IBootstapper
+    {
+    }
+
+    public interface IServiceProxy
+    {
+    }
+}
