@@ -81,7 +81,7 @@ namespace Nancy.Json
 {
     public static class JsonSettings
     {
-        public static int MaxJsonLength { get; set; } = 102400;
+        public static int MaxJsonLength { get; set; } = 2097152;
 
         public static bool RetainCasing { get; set; }
     }
