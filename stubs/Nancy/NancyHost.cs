@@ -125,8 +125,7 @@ namespace Nancy.Hosting.Self
         private Response Dispatch(HttpListenerRequest request)
         {
             var path = request.Url.AbsolutePath;
-            var favIcon = _bootstrapper.FavIcon;
-            if (path == "/favicon.ico" && favIcon != null)
+            if (path == "/favicon.ico" && _bootstrapper.FavIcon is byte[] favIcon)
             {
                 return FormatterExtensions.AsBody(favIcon, "image/x-icon", HttpStatusCode.OK);
             }
