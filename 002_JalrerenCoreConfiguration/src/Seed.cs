@@ -56,8 +56,6 @@ namespace Jalreren.Core.Configuration
 				
 			};
 
-			// Type Id "LIP" does not match the "LIC" entry in ApplicationTypes, so lookups by Id
-			// will not pair them.
 			IApplication licenseProviderApp = new Model.Application.Application
 			{
 				Id = "3cbee26a-Cee0-43fd-b911-8a93eb87b761",
@@ -67,7 +65,7 @@ namespace Jalreren.Core.Configuration
 				Port = "39002",
 				Protocol = "http",
 				Services = new List<IApplication> { configurationProviderApp },
-				Type = new ApplicationType { Id = "LIP", Name = "License Provider" },
+				Type = new ApplicationType { Id = "LIC", Name = "License Provider" },
 				Url = "localhost"
 			};
 

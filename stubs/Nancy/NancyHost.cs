@@ -91,10 +91,23 @@ namespace Nancy.Hosting.Self
             {
                 while (_listener.IsListening)
                 {
-                    var context = _listener.GetContext();
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = _listener.GetContext();
+                    }
+                    catch (Exception) when (!_listener.IsListening)
+                    {
+                        return;
+                    }
                     Task.Run(() => Answer(context));
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Close();
         }
 
         private void Answer(HttpListenerContext context)
@@ -157,7 +170,7 @@ namespace Nancy.Hosting.Self
                     parameters.Add(name, Uri.UnescapeDataString(match.Groups[name].Value));
                 }
                 var module = (NancyModule)Activator.CreateInstance(route.Module);
-                module.Request = new Request { Body = body, ContentType = request.ContentType };
+                module.Request = new Request { Body = body, ContentType = request.ContentType, UserHostAddress = request.RemoteEndPoint.Address.ToString() };
                 foreach (var before in module.Before.Items)
                 {
                     var answer = before(new NancyContext());

@@ -66,6 +66,8 @@ namespace Nancy
     {
         public Stream Body { get; internal set; }
 
+        public string UserHostAddress { get; internal set; }
+
         internal string ContentType { get; set; }
     }
 
@@ -138,6 +140,17 @@ namespace Nancy.Responses.Negotiation
 
 namespace Nancy.Extensions
 {
+    public static class RequestExtensions
+    {
+        /// <summary>
+        /// Whether the request came from this machine's loopback address.
+        /// </summary>
+        public static bool IsLocal(this Request request)
+        {
+            return System.Net.IPAddress.TryParse(request.UserHostAddress, out var address) && System.Net.IPAddress.IsLoopback(address);
+        }
+    }
+
     public static class RequestStreamExtensions
     {
         /// <summary>

@@ -16,6 +16,7 @@ namespace Nancy
     public enum HttpStatusCode
     {
         OK = 200,
+        Forbidden = 403,
         NotFound = 404,
         InternalServerError = 500
     }

@@ -1,6 +1,7 @@
 // Stand-in for the OpenVidu media server, which cannot be had here: its REST calls for sessions
 // and tokens on http://localhost:4443/, for the user OPENVIDUAPP with the secret given as the
-// first argument. Sessions live in memory; there is no media.
+// first argument. Sessions live in memory; there is no media. Each token is printed with its
+// connection data.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +46,7 @@ namespace OpenVidu
                         var token = "tok_" + Guid.NewGuid().ToString("N");
                         status = 200;
                         answer = new { id = token, token, session = request["session"], role = request["role"], data = request["data"] };
+                        Console.WriteLine($"Token {token} for session {request["session"]} with data {request["data"]}");
                     }
                 }
                 catch (JsonReaderException)

@@ -107,6 +107,14 @@ namespace Jalreren.Tests
             var token = Post("/api/v1/service/token/" + session, new StringContent("{\"user\":\"ali\"}"));
             Assert.StartsWith("tok_", (string)JObject.Parse(token.Content.ReadAsStringAsync().Result)["Token"]);
 
+            var userData = "{\"user\":\"\u015e\u00fckr\u00fc\"}";
+            var named = (string)JObject.Parse(Post("/api/v1/service/token/" + session, new StringContent(userData)).Content.ReadAsStringAsync().Result)["Token"];
+            string line;
+            while (!(line = _service.OpenVidu.StandardOutput.ReadLine()).StartsWith("Token " + named))
+            {
+            }
+            Assert.Equal(userData, Encoding.UTF8.GetString(Convert.FromBase64String(line.Substring(line.LastIndexOf(' ') + 1))));
+
             var unknown = Post("/api/v1/service/token/nosuchsession", new StringContent("{}"));
             Assert.Equal(500, (int)unknown.StatusCode);
             Assert.EndsWith("'http://localhost:4443'", unknown.ReasonPhrase);

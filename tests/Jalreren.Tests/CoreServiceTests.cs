@@ -2,16 +2,21 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Jalreren.Core.Service.Communication;
 using Jalreren.Core.Service.Context;
 using Jalreren.Core.Service.Exceptions;
 using Jalreren.Core.Service.Extension;
+using Jalreren.Core.Service.Api;
 using Nancy;
+using Nancy.Hosting.Self;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -25,12 +30,18 @@ namespace Jalreren.Tests
         /// </summary>
         private static readonly string Remote = StartRemote();
 
-        private static string StartRemote()
+        private static int FreePort()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            var url = $"http://localhost:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            var number = ((IPEndPoint)port.LocalEndpoint).Port;
             port.Stop();
+            return number;
+        }
+
+        private static string StartRemote()
+        {
+            var url = $"http://localhost:{FreePort()}/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -72,6 +83,16 @@ namespace Jalreren.Tests
         }
 
         [Fact]
+        public void Rest_helpers_send_each_callers_own_headers_at_the_same_time()
+        {
+            Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i =>
+            {
+                var header = new[] { new KeyValuePair<string, string>("Authorization", "Basic " + i) };
+                Assert.Equal("Basic " + i, BaseContext.Get<Dictionary<string, string>>(Remote, "/echo", header)["authorization"]);
+            });
+        }
+
+        [Fact]
         public void Rest_helpers_turn_failed_answers_into_service_exceptions()
         {
             Assert.Throws<DataAccessException>(() => BaseContext.Get<object>(Remote, "/status/550"));
@@ -79,6 +100,56 @@ namespace Jalreren.Tests
             Assert.Equal("/status/404", notFound.Data["resourcePath"]);
             Assert.Throws<ResourceNotFoundException>(() => BaseContext.GetStream(Remote, "/status/500"));
             Assert.Throws<IocResolveException>(() => BaseContext.Get<Dictionary<string, string>>(Remote, "/text"));
+        }
+
+        private class Context : BaseContext
+        {
+            public Context() : base(null, null, null)
+            {
+            }
+        }
+
+        [Fact]
+        public void Self_hosting_that_cannot_listen_stops_the_start()
+        {
+            var taken = new TcpListener(IPAddress.Loopback, 0);
+            taken.Start();
+            BaseContext.Application = new Jalreren.Core.Configuration.Model.Application.Application
+            {
+                Protocol = "http", Url = "localhost", Port = ((IPEndPoint)taken.LocalEndpoint).Port.ToString()
+            };
+            try
+            {
+                Assert.Throws<SocketException>(() => new Context().WithSelfHosting());
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+
+        [Fact]
+        public void Service_routes_stop_start_and_restart_only_for_this_machine()
+        {
+            var address = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            var url = $"http://{address}:{FreePort()}/";
+            Assert.Contains(typeof(ServiceApi).Assembly, AppDomain.CurrentDomain.GetAssemblies());
+            var host = new NancyHost(new Uri(url));
+            host.Start();
+            try
+            {
+                var client = new HttpClient { BaseAddress = new Uri(url) };
+                Assert.Equal(200, (int)client.GetAsync("api/v1/service/ping").Result.StatusCode);
+                foreach (var route in new[] { "stop", "start", "restart" })
+                {
+                    Assert.Equal(403, (int)client.GetAsync("api/v1/service/" + route).Result.StatusCode);
+                }
+            }
+            finally
+            {
+                host.Stop();
+            }
         }
 
         [Fact]

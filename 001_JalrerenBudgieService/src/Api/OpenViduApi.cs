@@ -73,7 +73,7 @@ namespace Jalreren.Budgie.Service.Api
                                                 {
                                                     session = ctx.sessionId.Value,
                                                     role = "PUBLISHER",
-                                                    data = Convert.ToBase64String(Encoding.ASCII.GetBytes(ctx.UserData))
+                                                    data = Convert.ToBase64String(Encoding.UTF8.GetBytes(ctx.UserData))
                                                 }),
                                             Encoding.UTF8, "application/json"),
                                 headers

@@ -3,6 +3,7 @@ using System;
 using System.Threading.Tasks;
 using Jalreren.Core.Service.Communication;
 using Jalreren.Core.Service.Extension;
+using Nancy.Extensions;
 
 namespace Jalreren.Core.Service.Api
 {
@@ -20,18 +21,30 @@ namespace Jalreren.Core.Service.Api
 
             Get["/stop"] = parameters =>
             {
+                if (!Request.IsLocal())
+                {
+                    return new Response { StatusCode = HttpStatusCode.Forbidden };
+                }
                 BaseService.Context.StopProxy();
                 return Response.AsText($"{AppDomain.CurrentDomain.FriendlyName} service is stopped...");
             };
 
             Get["/start"] = parameters =>
             {
+                if (!Request.IsLocal())
+                {
+                    return new Response { StatusCode = HttpStatusCode.Forbidden };
+                }
                 BaseService.Context.StartProxy();
                 return Response.AsText($"{AppDomain.CurrentDomain.FriendlyName} service is started...");
             };
 
             Get["/restart"] = parameters =>
             {
+                if (!Request.IsLocal())
+                {
+                    return new Response { StatusCode = HttpStatusCode.Forbidden };
+                }
                 BaseService.Context.StopProxy();
                 BaseService.Context.StartProxy();
                 return Response.AsText($"{AppDomain.CurrentDomain.FriendlyName} service is restarted...");

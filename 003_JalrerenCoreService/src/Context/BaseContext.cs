@@ -151,6 +151,7 @@ namespace Jalreren.Core.Service.Context
                         throw new InvalidServiceUri((Application as IEntity)?.Name)
                             {Detail = new { Application.Protocol, Application.Url, Application.Port }};
                     }
+                    throw;
                 }
             }
         }
@@ -205,7 +206,12 @@ namespace Jalreren.Core.Service.Context
                 x.Service<BaseProxy>(s =>
                 {
                     s.ConstructUsing(settings => ServiceProxy);
-                    s.WhenStarted(proxy => proxy.Start());
+                    s.WhenStarted(proxy =>
+                    {
+                        proxy.Start();
+                        Status = ServiceStatus.Started;
+                    }
+                    );
                     s.WhenStopped(proxy =>
                     {
                         Status = ServiceStatus.Stopping;
@@ -244,7 +250,7 @@ namespace Jalreren.Core.Service.Context
             });
 
             Status = ServiceStatus.Starting;
-            _log.Info("'" + AssemblyProduct + "' service is started");
+            _log.Info("'" + AssemblyProduct + "' service is starting");
             var exitCode = _serviceHost.Run();
             Status = ServiceStatus.Stopped;
             _log.Info("'" + AssemblyProduct + "' service is stopped with '" + exitCode.ToString() + "' code");
@@ -276,9 +282,13 @@ namespace Jalreren.Core.Service.Context
 
         private static HttpResponseMessage GetResponse(string servicePath, string resourcePath, string requestType = "GET", HttpContent postData = null, IEnumerable<KeyValuePair<string, string>> header = null)
         {
-            _httpClient.DefaultRequestHeaders.Clear();
-            header?.ToList().ForEach(h => _httpClient.DefaultRequestHeaders.Add(h.Key, h.Value));
             string combined = servicePath.Trim('/') + "/" + resourcePath.Trim('/');
+            HttpRequestMessage Request(HttpMethod method, HttpContent content = null)
+            {
+                var request = new HttpRequestMessage(method, new Uri(combined)) { Content = content };
+                header?.ToList().ForEach(h => request.Headers.Add(h.Key, h.Value));
+                return request;
+            }
 
             HttpResponseMessage response = null;
 
@@ -287,18 +297,19 @@ namespace Jalreren.Core.Service.Context
                 switch (requestType)
                 {
                     case "POST":
-                        response = _httpClient.PostAsync(new Uri(combined), postData).GetAwaiter().GetResult();
+                        response = _httpClient.SendAsync(Request(HttpMethod.Post, postData)).GetAwaiter().GetResult();
                         break;
                     case "GET":
-                        response = _httpClient.GetAsync(new Uri(combined)).GetAwaiter().GetResult();
+                        response = _httpClient.SendAsync(Request(HttpMethod.Get)).GetAwaiter().GetResult();
                         break;
                     case "DELETE":
-                        response = _httpClient.DeleteAsync(new Uri(combined)).GetAwaiter().GetResult();
+                        response = _httpClient.SendAsync(Request(HttpMethod.Delete)).GetAwaiter().GetResult();
                         break;
                 }
 
                 if (!response.IsSuccessStatusCode)
                 {
+                    response.Dispose();
                     if (((int) response.StatusCode).Equals(550))
                     {
                         throw new DataAccessException(servicePath){Detail = new { resourcePath }};
@@ -392,6 +403,9 @@ namespace Jalreren.Core.Service.Context
         {
             _httpClient?.Dispose();
             _httpClient = null;
+
+            _nancyHost?.Stop();
+            _nancyHost = null;
 
             ServiceProxy = null;
             Bootstrapper = null;
