@@ -131,9 +131,9 @@ namespace Jalreren.Core.Service.Context
                 Uri uri = null;
                 try
                 {
-                    int pno;
-                    int.TryParse(Application.Port, out pno);
-                    uri = new UriBuilder(Application.Protocol, Application.Url, pno).Uri;
+                    int port;
+                    int.TryParse(Application.Port, out port);
+                    uri = new UriBuilder(Application.Protocol, Application.Url, port).Uri;
 
                     _log.Info($"Starting hosting on '{uri}'");
                     _nancyHost = new NancyHost(new[] {uri});
@@ -343,10 +343,10 @@ namespace Jalreren.Core.Service.Context
                 {
                     using (var result = response.Content.ReadAsStreamAsync().GetAwaiter().GetResult())
                     {
-                        var sreader = new MemoryStream();
-                        result.CopyToAsync(sreader).GetAwaiter().GetResult();
-                        sreader.Position = 0;
-                        return sreader;
+                        var memoryStream = new MemoryStream();
+                        result.CopyToAsync(memoryStream).GetAwaiter().GetResult();
+                        memoryStream.Position = 0;
+                        return memoryStream;
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace Jalreren.Core.Service.Extension
             {
                 // Builds the contract from the concrete type, so members of the implementation are
                 // mapped rather than only those of the interface.
-                var contract = ResolveContact(objectType);
+                var contract = ResolveContract(objectType);
 
                 // set the default creator to use TinyIOC to get new instances
                 contract.DefaultCreator = () => _container.Resolve(objectType);
@@ -39,14 +39,14 @@ namespace Jalreren.Core.Service.Extension
         /// Resolves one instance only to learn its runtime type. A new instance is then created for
         /// each deserialized object.
         /// </summary>
-        private JsonObjectContract ResolveContact(Type objectType)
+        private JsonObjectContract ResolveContract(Type objectType)
         {
             // try to resolve the concrete type
-            object t;
-            if(_container.TryResolve(objectType, out t))
+            object instance;
+            if(_container.TryResolve(objectType, out instance))
             {
                 // resolve the concrete contract now
-                var realType = t.GetType();
+                var realType = instance.GetType();
                 if(realType != null)
                 {
                     return base.CreateObjectContract(realType);
