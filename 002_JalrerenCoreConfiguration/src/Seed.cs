@@ -138,7 +138,9 @@ namespace Jalreren.Core.Configuration
 			};
 		
 			// ApplicationList order follows declaration order, dependencies first.
-			Model.Configuration config = new Model.Configuration
+			// DataAccessList, DataAccessTypeList and ApplicationTypeList are never set here and
+			// stay null.
+			return new Model.Configuration
 			{
 				Environment = new Model.Environment.Environment
 				{
@@ -178,9 +180,6 @@ namespace Jalreren.Core.Configuration
 					videoChatProvider
 				}
 			};
-			// DataAccessList, DataAccessTypeList and ApplicationTypeList are never set here and
-			// stay null.
-			return config;
 		}
 	}
 }

@@ -24,8 +24,7 @@ namespace Jalreren.Budgie.Service.Context
             _log.Info("ConfigureApplicationContainer: Registering application types to ioc");
 
             //on IOC container options should registerd as a multi instance object
-            var c = BaseContext.Container;
-            c.Register<IOption, Option>().AsMultiInstance();
+            BaseContext.Container.Register<IOption, Option>().AsMultiInstance();
 
             base.RegisterTypes();
         }

@@ -362,8 +362,7 @@ namespace Jalreren.Core.Service.Context
 
             try
             {
-                var jsonObject = JsonConvert.DeserializeObject<R>(result, _serializerSettings);
-                return jsonObject;
+                return JsonConvert.DeserializeObject<R>(result, _serializerSettings);
             }
             catch (Exception ex)
             {
@@ -411,7 +410,7 @@ namespace Jalreren.Core.Service.Context
             Bootstrapper = null;
             Container = null;
 
-            ((IDisposable)Application)?.Dispose();
+            Application?.Dispose();
             Application = null;
         }
 

@@ -38,7 +38,6 @@ namespace Jalreren.Budgie.Service.Mvc.Controller
             {
                 return await Task.Factory.StartNew<object>(() =>
                 {
-                    string sanitizedString = (this.Request.Body).AsString();
                     Model.UserData = this.Bind<UserData>();
 
                     return JoinChat(null, Model.UserData.UserName);
@@ -59,7 +58,7 @@ namespace Jalreren.Budgie.Service.Mvc.Controller
                 {
                     if (string.IsNullOrEmpty(sessionId))
                     {
-                        var openViduCreateSessionResult = Jalreren.Core.Service.Context.BaseContext.Post<OpenViduSessionResponse>(ServiceContext.OpenViduServerUrl, "/api/sessions", new StringContent(JsonConvert.SerializeObject(new { mediaMode = "ROUTED", recordingMode = "ALWAYS", defaultRecordingLayout = "BEST_FIT", defaultCustomLayout = "", customSessionId = "demo" }), Encoding.UTF8, "application/json"), headersToSend);
+                        var openViduCreateSessionResult = BaseContext.Post<OpenViduSessionResponse>(ServiceContext.OpenViduServerUrl, "/api/sessions", new StringContent(JsonConvert.SerializeObject(new { mediaMode = "ROUTED", recordingMode = "ALWAYS", defaultRecordingLayout = "BEST_FIT", defaultCustomLayout = "", customSessionId = "demo" }), Encoding.UTF8, "application/json"), headersToSend);
                         sessionId = openViduCreateSessionResult.Id;
                     }
                 }
