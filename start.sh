@@ -11,4 +11,4 @@ mono stubs/OpenVidu/bin/Debug/net48/OpenVidu.exe '<openvidu-secret>' &
 openvidu=$!
 trap 'kill $config $openvidu' EXIT
 until (exec 3<>/dev/tcp/localhost/39001) 2>/dev/null; do sleep 0.2; done
-mono 001_JalrerenBudgieService/bin/Debug/net48/Jalreren.Budgie.Service.exe
+mono Jalreren.Budgie.Service/bin/Debug/net48/Jalreren.Budgie.Service.exe

@@ -24,7 +24,7 @@ namespace Jalreren.Tests
 
         public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
 
-        public static readonly string ServiceFolder = Program("001_JalrerenBudgieService", "");
+        public static readonly string ServiceFolder = Program("Jalreren.Budgie.Service", "");
 
         public HttpClient Client { get; } = new HttpClient { BaseAddress = new Uri("http://localhost:39005") };
 
