@@ -3,7 +3,6 @@ using Jalreren.Core.Service.Api;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Nancy.Extensions;
 using Nancy.ModelBinding;
 using Nancy.Responses.Negotiation;
 using Jalreren.Core.Service.Context;
